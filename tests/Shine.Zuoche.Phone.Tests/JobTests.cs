@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
+using System.Threading;
 using System.Windows;
 using WindowsPhone;
 using Xunit;
@@ -8,6 +10,8 @@ namespace Shine.Zuoche.Phone.Tests
 {
 	public class JobTests
 	{
+		static bool serverStarted;
+
 		public JobTests()
 		{
 			Environment.SetEnvironmentVariable("PHONE_STORAGE", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
@@ -17,6 +21,38 @@ namespace Shine.Zuoche.Phone.Tests
 		{
 			var emulator = new Emulator(() => new App());
 			emulator.Next();
+			return emulator;
+		}
+
+		/// <summary>
+		/// Starts the transit stand-in server in this process, once, and waits until it listens.
+		/// </summary>
+		static void StartServer()
+		{
+			if (!serverStarted)
+				new Thread(() => TransitServer.Program.Main(new[] { "--Logging:LogLevel:Default=Warning" })) { IsBackground = true }.Start();
+			serverStarted = true;
+			Assert.True(SpinWait.SpinUntil(() =>
+			{
+				try
+				{
+					new TcpClient("127.0.0.1", 8686).Dispose();
+					return true;
+				}
+				catch (SocketException)
+				{
+					return false;
+				}
+			}, TimeSpan.FromSeconds(20)));
+		}
+
+		static Emulator Search(string from, string to)
+		{
+			StartServer();
+			var emulator = Start();
+			emulator.Do("type txtStart " + from);
+			emulator.Do("type txtEnd " + to);
+			emulator.Do("tap 搜索");
 			return emulator;
 		}
 
@@ -62,6 +98,58 @@ namespace Shine.Zuoche.Phone.Tests
 			Assert.EndsWith("txtEnd: \n(搜索)\nMessageBox: 请输入出发地和目的地", emulator.Do("tap 搜索"));
 			emulator.Do("pivot 1");
 			Assert.EndsWith("txtRouteName: \n(搜索)\nMessageBox: 请输入 路线名称", emulator.Do("tap 搜索"));
+		}
+
+		[Fact]
+		public void AmbiguousPlaces_ArePickedThenThePlansListed()
+		{
+			var emulator = Search("天河", "广州");
+
+			Assert.Equal("LocationSelection\n出发站\n* 天河客运站\n  天河城\n到达站\n* 广州东站\n  广州火车站\n[确定]", emulator.Next());
+			emulator.Do("select listStartLocations 1");
+			emulator.Do("select listEndLocations 1");
+			emulator.Do("tap 确定");
+			Assert.Equal("BusLines\n  10路: 天河城 → 广州东站, 2站, 在广州东站换乘 27路: 广州东站 → 广州火车站, 2站\n"
+				+ "  夜10路: 天河城 → 北京路, 1站, 在北京路换乘 58路: 北京路 → 广州火车站, 2站", emulator.Next());
+			Assert.Equal("LocationSelection\n出发站\n  天河客运站\n* 天河城\n到达站\n  广州东站\n* 广州火车站\n[确定]", emulator.Do("back"));
+		}
+
+		[Fact]
+		public void UniquePlaces_GoStraightToThePlans()
+		{
+			var emulator = Search("中山大学", "越秀");
+			Assert.Equal("BusLines\n  58路: 中山大学 → 越秀公园, 2站", emulator.Next());
+			emulator.Do("back");
+			emulator.Do("type txtStart 体育");
+			emulator.Do("type txtEnd 北京路");
+			emulator.Do("tap 搜索");
+
+			Assert.Equal("BusLines\n  10路: 体育中心 → 天河城, 1站, 在天河城换乘 夜10路: 天河城 → 北京路, 1站", emulator.Next());
+		}
+
+		[Fact]
+		public void RouteSearch_ListsEachRoutesDetails()
+		{
+			StartServer();
+			var emulator = Start();
+			emulator.Do("pivot 1");
+			emulator.Do("type txtRouteName 10");
+			emulator.Do("tap 搜索");
+
+			Assert.Equal("BusRoutes\n  RouteName=10路 StartTime=06:00 EndTime=22:30 Company=广州一汽巴士 Cost=2元 Stations=天河客运站-天河城-体育中心-广州东站\n"
+				+ "  RouteName=夜10路 StartTime=22:30 EndTime=05:30 Company=广州一汽巴士 Cost=3元 Stations=天河城-北京路", emulator.Next());
+		}
+
+		[Fact]
+		public void NamesThatMatchNothing_ShowTheServersMessageOnMainPage()
+		{
+			var emulator = Search("天河", "不存在");
+			Assert.EndsWith("txtEnd: 不存在\n(搜索)\nMessageBox: 找不到地点: 不存在", emulator.Next());
+
+			emulator.Do("pivot 1");
+			emulator.Do("type txtRouteName 99");
+			emulator.Do("tap 搜索");
+			Assert.EndsWith("txtRouteName: 99\n(搜索)\nMessageBox: 找不到线路: 99", emulator.Next());
 		}
 	}
 }
