@@ -65,8 +65,9 @@ namespace Shine.Zuoche.Phone
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
-			// Buttons are built on Loaded, so each Loaded event adds another set of panels to
-			// gridCity.
+			// Loaded comes again each time the user returns to this page, so the buttons are built
+			// on the first Loaded only.
+			Loaded -= OnLoaded;
 			for (int i = 0; i < Cities.Length; i++)
 			{
 				var wrap = new WrapPanel();
@@ -207,7 +208,7 @@ namespace Shine.Zuoche.Phone
 				// leave the page.
 				e.Cancel = true;
 				cityPanel.Visibility = Visibility.Collapsed;
-				ApplicationBar.IsVisible = false;
+				ApplicationBar.Buttons[0] = appBarSearchBtn;
 			}
 
 			base.OnBackKeyPress(e);

@@ -55,12 +55,13 @@ namespace Shine.Zuoche.Phone.Net
 			}
 			catch (WebException e)
 			{
-				// e.Response is null when the server could not be reached at all.
+				// e.Response is null when the server could not be reached at all; that is reported
+				// as a timeout, with no ResponseUri.
 				var webResponse = e.Response as HttpWebResponse;
-				requestArgs.ResponseUri = webResponse.ResponseUri;
+				requestArgs.ResponseUri = webResponse == null ? null : webResponse.ResponseUri;
 				// Both 408 and 404 are reported as a timeout; every other status becomes
 				// UnknowError.
-				requestArgs.StatusCode = webResponse.StatusCode == System.Net.HttpStatusCode.RequestTimeout ||
+				requestArgs.StatusCode = webResponse == null || webResponse.StatusCode == System.Net.HttpStatusCode.RequestTimeout ||
 					webResponse.StatusCode == System.Net.HttpStatusCode.NotFound ? HttpStatusCode.RequestTimeout : HttpStatusCode.UnknowError;
 			}
 			finally

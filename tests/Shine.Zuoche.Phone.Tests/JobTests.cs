@@ -77,6 +77,16 @@ namespace Shine.Zuoche.Phone.Tests
 		}
 
 		[Fact]
+		public void BackKey_ClosesTheCityPanelAndSearchStillWorks()
+		{
+			var emulator = Start();
+			emulator.Do("tap 切换");
+
+			Assert.EndsWith("txtEnd: \n(搜索)", emulator.Do("back"));
+			Assert.EndsWith("MessageBox: 请输入出发地和目的地", emulator.Do("tap 搜索"));
+		}
+
+		[Fact]
 		public void City_IsRememberedAcrossSwitchingAwayAndClosing()
 		{
 			var emulator = Start();
@@ -125,6 +135,17 @@ namespace Shine.Zuoche.Phone.Tests
 			emulator.Do("tap 搜索");
 
 			Assert.Equal("BusLines\n  10路: 体育中心 → 天河城, 1站, 在天河城换乘 夜10路: 天河城 → 北京路, 1站", emulator.Next());
+		}
+
+		[Fact]
+		public void BackToMainPage_KeepsOneSetOfCityButtons()
+		{
+			var emulator = Search("中山大学", "越秀");
+			emulator.Next();
+			emulator.Do("back");
+
+			var screen = emulator.Do("tap 切换");
+			Assert.Equal(2, screen.Split("[珠海]").Length);
 		}
 
 		[Fact]

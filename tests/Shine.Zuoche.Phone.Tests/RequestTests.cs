@@ -35,6 +35,7 @@ namespace Shine.Zuoche.Phone.Tests
 		[InlineData(404, HttpStatusCode.RequestTimeout, Timeout)]
 		[InlineData(408, HttpStatusCode.RequestTimeout, Timeout)]
 		[InlineData(500, HttpStatusCode.UnknowError, "很抱歉,服务器发生故障,请稍候再试.")]
+		[InlineData(0, HttpStatusCode.RequestTimeout, Timeout)]
 		public void Request_GivesTheProtocolOrShowsTheMessageOfTheStatus(int status, HttpStatusCode expected, string message)
 		{
 			string prefix = "http://127.0.0.1:" + FreePort() + "/";
