@@ -57,6 +57,8 @@ namespace Shine.Zuoche.Phone.Net
 			{
 				// e.Response is null when the server could not be reached at all; that is reported
 				// as a timeout, with no ResponseUri.
+				// An error response is taken into response, so that the finally block closes it too.
+				response = e.Response;
 				var webResponse = e.Response as HttpWebResponse;
 				requestArgs.ResponseUri = webResponse == null ? null : webResponse.ResponseUri;
 				// Both 408 and 404 are reported as a timeout; every other status becomes
