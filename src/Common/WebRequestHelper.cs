@@ -14,15 +14,13 @@ namespace Shine.Zuoche.Phone.Common
 		/// </summary>
 		public static bool InvokeXml(AsyncRequestEventArgs e, Action<XmlProtocol> successCallback)
 		{
-			XmlProtocol protocol;
 			switch (e.StatusCode)
 			{
 				case HttpStatusCode.OK:
 					{
 						// A FormatException from parsing is not caught here and reaches the app's
 						// unhandled exception handler.
-						protocol = new XmlProtocol(e.Content);
-						successCallback(protocol);
+						successCallback(new XmlProtocol(e.Content));
 						return true;
 					}
 
