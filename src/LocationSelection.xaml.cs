@@ -101,10 +101,10 @@ namespace Shine.Zuoche.Phone
 
 		protected override void OnNavigatedFrom(NavigationEventArgs e)
 		{
-			var busLinesFrom = e.Content as BusLines;
-			if (busLinesFrom != null)
+			var dest = e.Content as BusLines;
+			if (dest != null)
 			{
-				busLinesFrom.ContentElement = busLinesContentElement;
+				dest.ContentElement = busLinesContentElement;
 			}
 
 			base.OnNavigatedFrom(e);
