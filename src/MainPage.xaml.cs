@@ -48,8 +48,8 @@ namespace Shine.Zuoche.Phone
 			Loaded += OnLoaded;
 
 			// 绑定城市
-			var city = new Binding("AppSettings.City") { Source = Application.Current, Mode = BindingMode.TwoWay };
-			tbCity.SetBinding(TextBlock.TextProperty, city);
+			var cityBinding = new Binding("AppSettings.City") { Source = Application.Current, Mode = BindingMode.TwoWay };
+			tbCity.SetBinding(TextBlock.TextProperty, cityBinding);
 
 			appBarCancelBtn = new ApplicationBarIconButton
 			{
