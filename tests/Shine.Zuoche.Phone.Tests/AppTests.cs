@@ -8,11 +8,11 @@ using Xunit;
 
 namespace Shine.Zuoche.Phone.Tests
 {
-	public class JobTests
+	public class AppTests
 	{
 		static bool serverStarted;
 
-		public JobTests()
+		public AppTests()
 		{
 			Environment.SetEnvironmentVariable("PHONE_STORAGE", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
 		}
